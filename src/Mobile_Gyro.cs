@@ -1,0 +1,5 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+
+#pragma warning restore 0618
