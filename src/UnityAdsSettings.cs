@@ -1,9 +1,5 @@
 using UnityEngine;
-using UnityEditor;
 
-/// <summary>
-/// Lives in an Editor folder, so Unity compiles it only for the editor.
-/// </summary>
 public class UnityAdsSettings : ScriptableObject
 {
 #pragma warning disable 0649
