@@ -110,6 +110,7 @@ public class AdsController : MonoBehaviour
 
     void Init()
     {
+        RestorePrefs();
         LoadRemoteSettings();
     }
 
@@ -362,8 +363,8 @@ public class AdsController : MonoBehaviour
     }
 
     /// <summary>
-    /// Rewarded zone only; onVideoFinished runs when the video plays to the end, while skipping
-    /// just clears showing.
+    /// Rewarded zone, else the own video unskippable; onVideoFinished runs when the video plays to
+    /// the end, while skipping just clears showing.
     /// </summary>
     public void TryToShowVideoBanner()
     {
@@ -381,7 +382,11 @@ public class AdsController : MonoBehaviour
             return;
         }
 
-        
+        if (videoAds != null && videoAds.IsVideoReady() && ownAdChance > 0)
+        {
+            Invoke("ShowOwnAdUnskipable", 0.5f);
+            return;
+        }
     }
 
     public void VideoFinished()

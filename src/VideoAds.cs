@@ -111,12 +111,11 @@ public class VideoAds : MonoBehaviour {
 					img.sprite = Sprite.Create (t, Rect.MinMaxRect (0, 0, (float)t.width, (float)t.height), Vector2.zero);
 
 					imageReady = true;
-					return;
 				}
 			}
 		}
 
-		GMADownloader.Instance ().Download (imageURL+Application.bundleIdentifier, ImageDownloaded, DownloadError);
+		DownloadVideo ();
 	}
 
 	private void DownloadVideo()
