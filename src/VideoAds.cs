@@ -122,11 +122,11 @@ public class VideoAds : MonoBehaviour {
 	{
 		AdsController.Instance ().Log ("[VideoAds.DownloadVideo]");
 
-		videoURL += Application.bundleIdentifier;
+		string url = videoURL + Application.bundleIdentifier;
 
-		AdsController.Instance ().Log ("[VideoAds.DownloadVideo] video url " + videoURL);
+		AdsController.Instance ().Log ("[VideoAds.DownloadVideo] video url " + url);
 
-		PreloadVideo (videoURL);
+		PreloadVideo (url);
 	}
 
 	public void DownloadError(object result)
