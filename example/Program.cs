@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-static class Program
+public static class Program
 {
     const float FrameTime = 1 / 30f;
 
@@ -37,39 +37,7 @@ static class Program
         Screen.width = 1080;
         Screen.height = 1920;
 
-        Host.scenes.Add(new("Menu", () => BuildMenu(server)));
-        Host.scenes.Add(new("Select", () =>
-        {
-            SelectLevel select = Make("SelectLevel").AddComponent<SelectLevel>();
-            select.opLvl = Blank("open");
-            select.lockLvl = Blank("locked");
-            select.bLvl = new Image[3];
-            select.buttonLevel = new Button[3];
-            for (int i = 0; i < 3; i++)
-            {
-                GameObject level = Make("Level" + (i + 1));
-                select.bLvl[i] = level.AddComponent<Image>();
-                select.bLvl[i].sprite = select.lockLvl;
-                select.buttonLevel[i] = level.AddComponent<Button>();
-                select.buttonLevel[i].interactable = false;
-            }
-            Make("OpenScene").AddComponent<OpenScene>();
-        }));
-        Host.scenes.Add(new("Loading", () => Make("LoadController").AddComponent<LoadController>().scn = 3));
-        Host.scenes.Add(new("Level", () =>
-        {
-            Timer timer = Make("Timer").AddComponent<Timer>();
-            timer.lblTimer = Make("TimerLabel").AddComponent<Text>();
-            timer.menu = Make("TimeUpMenu");
-            timer.menu.SetActive(false);
-            timer.normalColor = new Color { r = 1, g = 1, b = 1, a = 1 };
-            timer.alertColor = new Color { r = 1, a = 1 };
-            timer.timer = 20;
-            timer.timerNew = 20;
-            Make("Ader").AddComponent<Ader>();
-            Make("OpenScene").AddComponent<OpenScene>();
-        }));
-        Host.scenes.Add(new("Test", () => Make("Test").AddComponent<Test>().sr = Make("Sprite").AddComponent<SpriteRenderer>()));
+        AddScenes(server);
 
         Application.LoadLevel(0);
         Host.Frame(FrameTime);
@@ -109,6 +77,44 @@ static class Program
                 Console.WriteLine("> " + e.Message);
             }
         }
+    }
+
+    /// <summary>The build's scenes, 0 Menu, 1 Select, 2 Loading, 3 Level and 4 Test, on the ads server at server.</summary>
+    public static void AddScenes(string server)
+    {
+        Host.scenes.Add(new("Menu", () => BuildMenu(server)));
+        Host.scenes.Add(new("Select", () =>
+        {
+            SelectLevel select = Make("SelectLevel").AddComponent<SelectLevel>();
+            select.opLvl = Blank("open");
+            select.lockLvl = Blank("locked");
+            select.bLvl = new Image[3];
+            select.buttonLevel = new Button[3];
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject level = Make("Level" + (i + 1));
+                select.bLvl[i] = level.AddComponent<Image>();
+                select.bLvl[i].sprite = select.lockLvl;
+                select.buttonLevel[i] = level.AddComponent<Button>();
+                select.buttonLevel[i].interactable = false;
+            }
+            Make("OpenScene").AddComponent<OpenScene>();
+        }));
+        Host.scenes.Add(new("Loading", () => Make("LoadController").AddComponent<LoadController>().scn = 3));
+        Host.scenes.Add(new("Level", () =>
+        {
+            Timer timer = Make("Timer").AddComponent<Timer>();
+            timer.lblTimer = Make("TimerLabel").AddComponent<Text>();
+            timer.menu = Make("TimeUpMenu");
+            timer.menu.SetActive(false);
+            timer.normalColor = new Color { r = 1, g = 1, b = 1, a = 1 };
+            timer.alertColor = new Color { r = 1, a = 1 };
+            timer.timer = 20;
+            timer.timerNew = 20;
+            Make("Ader").AddComponent<Ader>();
+            Make("OpenScene").AddComponent<OpenScene>();
+        }));
+        Host.scenes.Add(new("Test", () => Make("Test").AddComponent<Test>().sr = Make("Sprite").AddComponent<SpriteRenderer>()));
     }
 
     static void BuildMenu(string server)
