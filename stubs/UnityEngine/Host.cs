@@ -50,7 +50,7 @@ namespace UnityEngine
             frame++;
             Time.deltaTime = seconds * Time.timeScale;
             time += Time.deltaTime;
-            foreach (Behaviour b in Live())
+            foreach (Behaviour b in Find<Behaviour>())
             {
                 if (!b.started && Runs(b))
                 {
@@ -58,7 +58,7 @@ namespace UnityEngine
                     Send(b, "Start");
                 }
             }
-            foreach (Behaviour b in Live())
+            foreach (Behaviour b in Find<Behaviour>())
                 if (b.started && Runs(b))
                     Send(b, "Update");
             foreach (Routine r in routines.ToArray())
@@ -79,11 +79,6 @@ namespace UnityEngine
             toDestroy.Clear();
             if (levelToLoad >= 0)
                 LoadLevel();
-        }
-
-        static List<Behaviour> Live()
-        {
-            return objects.Where(go => go.activeInHierarchy).SelectMany(go => go.components).OfType<Behaviour>().ToList();
         }
 
         static bool Runs(Behaviour b)
