@@ -160,8 +160,11 @@ public class AdsController : MonoBehaviour
             topBanner.Destroy();
         }
 
-        // Only the Android unit id is used here, on every platform.
+#if UNITY_IOS
+        string adUnitId = topBannerUnitIdIOS;
+#else
         string adUnitId = topBannerUnitIdAndroid;
+#endif
 
         AdPosition position;
         if (atTop)
@@ -186,7 +189,9 @@ public class AdsController : MonoBehaviour
 
     public void TopBannerLoaded(object sender, EventArgs args)
     {
-        ShowTopBanner();
+        int index = Application.loadedLevel;
+        if (index >= showTopBanner.Count || showTopBanner[index])
+            ShowTopBanner();
         Log("Banner loaded admob");
     }
 
@@ -207,6 +212,8 @@ public class AdsController : MonoBehaviour
 
     public void ShowTopBanner()
     {
+        if (!useTopBanner)
+            return;
         if (topBanner == null)
             InitializeTopBanner();
         topBanner.Show();
@@ -233,6 +240,8 @@ public class AdsController : MonoBehaviour
 
     public void HideTopBanner()
     {
+        if (!useTopBanner)
+            return;
         if (topBanner == null)
             InitializeTopBanner();
         topBanner.Hide();
@@ -240,7 +249,14 @@ public class AdsController : MonoBehaviour
 
     public void InitLargeBanner()
     {
+        if (largeBanner != null)
+            largeBanner.Destroy();
+
+#if UNITY_IOS
+        string adUnitId = largeBannerUnitIdIOS;
+#else
         string adUnitId = largeBannerUnitIdAndroid;
+#endif
 
         largeBanner = new InterstitialAd(adUnitId);
 
@@ -543,8 +559,12 @@ public class AdsController : MonoBehaviour
 
         if (param.ContainsKey("UNITYADSGAMEID"))
         {
-            if (int.TryParse(param["UNITYADSGAMEID"], out unityAdsGameID))
+            int x = unityAdsGameID;
+            if (int.TryParse(param["UNITYADSGAMEID"], out x))
+            {
+                unityAdsGameID = x;
                 Log("New unityAdsGameID: " + unityAdsGameID);
+            }
         }
 
         if (param.ContainsKey("UADEFAULTZONE"))
@@ -830,6 +850,7 @@ public class AdsController : MonoBehaviour
         WWW l_xRequest = (WWW)result;
 
         Log("[DownloadError] " + l_xRequest.url + " failed:" + l_xRequest.error);
+        LoadLocalSettings();
     }
 
     private Dictionary<string, string> ParseMeta(string _data)

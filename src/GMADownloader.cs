@@ -171,8 +171,8 @@ public class GMADownloader : MonoBehaviour
                 onDownloadError(www);
         }
 
-        if (downloadingFiles.Contains(url))
-            downloadingFiles.Remove(url);
+        if (downloadingFiles.Contains(prms.url))
+            downloadingFiles.Remove(prms.url);
 
         www.Dispose();
         www = null;

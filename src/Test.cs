@@ -24,10 +24,11 @@ public class Test : MonoBehaviour {
 			return;
 
 
-		Debug.Log ("Downloaded " + (w.texture == null));
+		Texture2D t = w.texture;
+		Debug.Log ("Downloaded " + (t == null));
 
 
-		sr.sprite = Sprite.Create (w.texture, Rect.MinMaxRect (0, 0, (float)w.texture.width, (float)w.texture.height), Vector2.zero);
+		sr.sprite = Sprite.Create (t, Rect.MinMaxRect (0, 0, (float)t.width, (float)t.height), Vector2.zero);
 
 		Debug.Log (w.text);
 

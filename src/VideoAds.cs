@@ -168,7 +168,8 @@ public class VideoAds : MonoBehaviour {
 
 		imageReady = true;
 
-		img.sprite = Sprite.Create (w.texture, Rect.MinMaxRect (0, 0, (float)w.texture.width, (float)w.texture.height), Vector2.zero);
+		Texture2D t = w.texture;
+		img.sprite = Sprite.Create (t, Rect.MinMaxRect (0, 0, (float)t.width, (float)t.height), Vector2.zero);
 		w.Dispose ();
 	}
 
@@ -340,7 +341,7 @@ public class VideoAds : MonoBehaviour {
 	/// <returns>The progress.</returns>
 	IEnumerator ShowProgress()
 	{
-		while(true)
+		while(adCanvas.gameObject.activeSelf)
 		{
 			lbl.text = ((videoLength-player.GetSeekPosition())/1000).ToString ();
 			yield return null;
@@ -395,6 +396,7 @@ public class VideoAds : MonoBehaviour {
 	{
 		img.gameObject.SetActive (false);
 		adCanvas.gameObject.SetActive (false);
+		CancelInvoke ("DoStartShow");
 		StopShow ();
 
 		if(callback!=null)
@@ -490,6 +492,9 @@ public class VideoAds : MonoBehaviour {
 	/// </summary>
 	public void StopShow()
 	{
+		if (objects == null)
+			return;
+
 		AudioListener.volume = volume;
 		AudioListener.pause = audoListenerPause;
 		Time.timeScale = timeScale;
@@ -514,6 +519,7 @@ public class VideoAds : MonoBehaviour {
 			
 			objects [i].SetActive (states [i]);
 		}
+		objects = null;
 	}
 
 	/// <summary>

@@ -87,7 +87,8 @@ public class VideoPlayer : MonoBehaviour {
 
 	public void Stop(bool hidePlane = true)
 	{
-		videoPlane.enabled = false;
+		if (hidePlane)
+			videoPlane.enabled = false;
 		videoPlayer.Stop ();
 	}
 

@@ -23,6 +23,7 @@ public class AdsControllerTests : EngineTest
         Assert.False(Ads.showAdsOnLoad);
         Until(() => Output.Contains("[DownloadError] file:///nonexistent/settings/com.example.game"));
         Assert.Contains("3 error:", Output);
+        Assert.Equal("remote-top", Ads.topBannerUnitIdAndroid);
 
         Ads.LoadLocalSettings();
         Assert.Equal("remote-top", Ads.topBannerUnitIdAndroid);
@@ -33,11 +34,20 @@ public class AdsControllerTests : EngineTest
     {
         Boot(Serve("SHOWTOPBANNER", "0,1", "BANNERATTOP", "0", "SMARTBANNER", "0"));
         Assert.EndsWith("[AdMob] banner top-id at Bottom hidden", Output.Trim());
+        Ads.TopBannerLoaded(null, System.EventArgs.Empty);
+        Assert.DoesNotContain("at Bottom shown", Output);
         Load(1);
         Assert.EndsWith("[AdMob] banner top-id at Bottom shown", Output.Trim());
         Load(3);
         Assert.Contains("banner 3 2", Output);
         Assert.EndsWith("[AdMob] banner top-id at Bottom shown", Output.Trim());
+
+        // USETOPBANNER 0: no banner in any scene.
+        Clear();
+        int banners = Count("[AdMob] banner");
+        Boot(Serve("USETOPBANNER", "0"));
+        Load(1);
+        Assert.Equal(banners, Count("[AdMob] banner"));
     }
 
     [Fact]

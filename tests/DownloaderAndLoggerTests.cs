@@ -32,6 +32,14 @@ public class DownloaderAndLoggerTests : EngineTest
         Assert.Equal("second", b);
         Assert.Equal(1, progress());
         Assert.False(downloader.FileIsDownloading(Url("a.txt")));
+
+        // A URL with spaces around it is fetched trimmed and can be fetched again once done.
+        string padded = " " + Url("a.txt") + " ";
+        a = null;
+        downloader.Download(padded, r => a = ((WWW)r).text);
+        Until(() => a != null);
+        Assert.False(downloader.FileIsDownloading(padded));
+        Assert.NotNull(downloader.Download(padded, r => { }));
     }
 
     [Fact]

@@ -63,5 +63,14 @@ public class VideoAdsTests : EngineTest
         Assert.Equal(0.25f, AudioListener.volume);
         Assert.True(AudioListener.pause);
         Assert.Equal(0.5f, Time.timeScale);
+
+        // Closed before the show has held anything: nothing changes, then or later.
+        AudioListener.volume = 0.75f;
+        ad.ShownUnskipableVideo();
+        ad.Close();
+        Frames(0.5f);
+        Assert.True(menu.activeSelf);
+        Assert.Equal(0.75f, AudioListener.volume);
+        Assert.Equal(0.5f, Time.timeScale);
     }
 }
