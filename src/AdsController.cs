@@ -75,8 +75,8 @@ public class AdsController : MonoBehaviour
     int imageVer = -1;
 
     /// <summary>
-    /// Creates a persistent controller on first use if none is in the scene; Init then starts the
-    /// settings download.
+    /// Creates a persistent controller on first use if none is in the scene; its Awake runs Init,
+    /// which starts the settings download, and Init runs here only if Awake started none.
     /// </summary>
     public static AdsController Instance()
     {
@@ -84,7 +84,8 @@ public class AdsController : MonoBehaviour
         {
             GameObject go = new GameObject("AdsController");
             instance = go.AddComponent<AdsController>();
-            instance.Init();
+            if (instance.DownloadProgress == null)
+                instance.Init();
         }
         return instance;
     }
