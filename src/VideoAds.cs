@@ -502,6 +502,9 @@ public class VideoAds : MonoBehaviour {
 		if (toShow != null)
 			toShow.SetActive (false);
 
+		if (objects == null)
+			return;
+
 		for(int i=0;i<objects.Length;i++)
 		{
 			if (objects [i] == null)
