@@ -241,7 +241,7 @@ public class AdsController : MonoBehaviour
 
     public void HideTopBanner()
     {
-        if (!useTopBanner)
+        if (topBanner == null && !useTopBanner)
             return;
         if (topBanner == null)
             InitializeTopBanner();

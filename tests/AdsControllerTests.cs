@@ -53,7 +53,7 @@ public class AdsControllerTests : EngineTest
         // USETOPBANNER 0: no banner in any scene.
         Clear();
         int banners = Count("[AdMob] banner");
-        Boot(Serve("USETOPBANNER", "0"));
+        Boot(Serve("USETOPBANNER", "0", "SHOWTOPBANNER", "0"));
         Load(1);
         Assert.Equal(banners, Count("[AdMob] banner"));
     }
