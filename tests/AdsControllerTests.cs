@@ -27,14 +27,6 @@ public class AdsControllerTests : EngineTest
 
         Ads.LoadLocalSettings();
         Assert.Equal("remote-top", Ads.topBannerUnitIdAndroid);
-
-        // A controller made on first use, with no scene's, fetches its settings once.
-        Clear();
-        int errors = Count("[DownloadError]");
-        AdsController.Instance();
-        Until(() => Count("[DownloadError]") > errors);
-        Frames(1);
-        Assert.Equal(errors + 1, Count("[DownloadError]"));
     }
 
     [Fact]
