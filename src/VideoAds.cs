@@ -502,9 +502,6 @@ public class VideoAds : MonoBehaviour {
 		if (toShow != null)
 			toShow.SetActive (false);
 
-		if (objects == null)
-			return;
-
 		for(int i=0;i<objects.Length;i++)
 		{
 			if (objects [i] == null)
