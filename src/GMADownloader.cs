@@ -60,6 +60,7 @@ public class GMADownloader : MonoBehaviour
         if (instance == null)
         {
             GameObject go = new GameObject("Downloader");
+            DontDestroyOnLoad(go);
             instance = go.AddComponent<GMADownloader>();
         }
         return instance;
