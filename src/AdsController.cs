@@ -214,7 +214,10 @@ public class AdsController : MonoBehaviour
     public void ShowTopBanner()
     {
         if (!useTopBanner)
+        {
+            HideTopBanner();
             return;
+        }
         if (topBanner == null)
             InitializeTopBanner();
         topBanner.Show();

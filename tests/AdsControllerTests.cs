@@ -48,6 +48,15 @@ public class AdsControllerTests : EngineTest
         Boot(Serve("USETOPBANNER", "0", "SHOWTOPBANNER", "0"));
         Load(1);
         Assert.Equal(banners, Count("[AdMob] banner"));
+
+        // The same settings, still fetched when the menu is left first, hide the banner made before them.
+        Clear();
+        int applied = Count("Use top banner False");
+        Program.AddScenes(Serve("USETOPBANNER", "0"));
+        Load(0);
+        Load(1);
+        Until(() => Count("Use top banner False") > applied);
+        Assert.EndsWith("at Top hidden", Output.Trim());
     }
 
     [Fact]
