@@ -563,7 +563,7 @@ public class AdsController : MonoBehaviour
 
         if (param.ContainsKey("UNITYADSGAMEID"))
         {
-            int x = unityAdsGameID;
+            int x;
             if (int.TryParse(param["UNITYADSGAMEID"], out x))
             {
                 unityAdsGameID = x;
